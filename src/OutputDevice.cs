@@ -1,5 +1,7 @@
 using UnityEngine;
 
+public delegate void PinStateDel(int incPin, int incPwmVal, bool isRisingEdge, bool isFallingEdge);
+
 public class OutputDevice : MonoBehaviour
 {
     public int pin = 4;
