@@ -109,9 +109,10 @@ public class ServoArmServer : MonoBehaviour
 
     private void OnApplicationQuit()
     {
-        // Stops the listener before aborting the thread so the port is released.
-        tcpListener.Stop();
+        // Aborts the thread before stopping the listener, so the thread never polls a stopped
+        // listener, and the port is released.
         tcpListenerThread.Abort();
+        tcpListener.Stop();
     }
 
     private void ListenForIncommingRequests()
@@ -163,7 +164,7 @@ public class ServoArmServer : MonoBehaviour
                                     // One chunk may hold several commands, and bytes that match no
                                     // command are passed over; for example, 214, 2, 128 sets servo
                                     // 2 to 128/255, about 0.502, and the two bytes after 214 are
-                                    // then checked as possible commands.
+                                    // stepped over, so they are never read as commands.
                                     for (int i = 0; i < incomingData.Length; i++)
                                         if (incomingData[i] == 212)
                                         {
@@ -201,7 +202,7 @@ public class ServoArmServer : MonoBehaviour
                                             // byte divided by 255 gives a position from 0 to 1;
                                             // for example, 255 gives 1.0 and 0 gives 0.
                                             servos[incomingData[i + 1]].SetPosition(incomingData[i + 2] / 255f);
-                                            i++;
+                                            i += 2;
                                         }
                                         else if (incomingData[i] == 215)
                                         {
@@ -212,7 +213,7 @@ public class ServoArmServer : MonoBehaviour
                                             {
                                                 x.SetPinState(incomingData[i + 1], incomingData[i + 2]);
                                             }
-                                            i++;
+                                            i += 2;
                                         }
                                         else if (incomingData[i] == 216)
                                         {

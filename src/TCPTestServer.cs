@@ -1,7 +1,7 @@
 /*
  * Runs a test TCP server on localhost port 8052 that reads ASCII text commands on a background
  * thread. A message containing G is treated as G-code, and a G0 with X and Y words sets a fast
- * target on soccerShoe. M100 and M101 reply with soccerBall's scaled x or y as a 4-byte big-endian
+ * target on soccerShoe. M100 and M101 reply with soccerBall's scaled x or z as a 4-byte big-endian
  * float. It serves one client at a time until that client closes. It listens on the same address
  * and port as ServoArmServer, so starting either one while the other is listening fails with a
  * SocketException.
@@ -117,8 +117,8 @@ public class TCPTestServer : MonoBehaviour
                             }
                             else if (clientMessage.Contains("M101"))
                             {
-                                // Y is divided by 29, while X is divided by 14.
-                                SendTcpMessage(soccerBall.y / 29);
+                                // The table's Y is the ball's z; it is divided by 29, while X is divided by 14.
+                                SendTcpMessage(soccerBall.z / 29);
                             }
                         }
                     }
