@@ -5,6 +5,7 @@ public class Candy : MonoBehaviour
     public int[] rgbValues;
     public bool isError = false;
     public bool shouldDie = false;
+    public bool isChecked = false;
 
     // Start is called before the first frame update
     void Start()
@@ -16,6 +17,12 @@ public class Candy : MonoBehaviour
     {
         Dispatcher.RemoveListener("OnMachineInit", KillMe);
         shouldDie = true;
+    }
+
+    private void OnDestroy()
+    {
+        if (!shouldDie)
+            Dispatcher.RemoveListener("OnMachineInit", KillMe);
     }
 
     // Update is called once per frame

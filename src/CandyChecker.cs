@@ -18,8 +18,9 @@ public class CandyChecker : MonoBehaviour
     {
 
         Candy c = collision.gameObject.GetComponent<Candy>();
-        if (!c)
+        if (!c || c.isChecked)
             return;
+        c.isChecked = true;
 
         if (c.rgbValues[0] == targetColor[0]
             && c.rgbValues[1] == targetColor[1]

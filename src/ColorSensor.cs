@@ -41,6 +41,7 @@ public class ColorSensor : MonoBehaviour
 
     private void OnTriggerExit2D(Collider2D collision)
     {
-        collidingCandy = null;
+        if (collision.gameObject.GetComponent<Candy>() == collidingCandy)
+            collidingCandy = null;
     }
 }

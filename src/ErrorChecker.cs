@@ -7,6 +7,8 @@ public class ErrorChecker : MonoBehaviour
     void OnTriggerEnter2D(Collider2D collision)
     {
         Candy c = collision.gameObject.GetComponent<Candy>();
+        if (!c)
+            return;
 
         if (!c.isError && !isErrorDisposal)
             return;

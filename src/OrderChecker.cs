@@ -147,7 +147,7 @@ public class OrderChecker : OutputDevice
             newOrder[i] = (int)(Random.value * orderMagnitude) + 1;
         }
 
-        Debug.Log("Generated new order: " + newOrder[0] + "," + newOrder[1] + "," + newOrder[2] + "," + newOrder[3] + "," + newOrder[4]);
+        Debug.Log("Generated new order: " + string.Join(",", newOrder));
         return newOrder;
     }
 

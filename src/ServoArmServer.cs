@@ -177,7 +177,6 @@ public class ServoArmServer : MonoBehaviour
                                                 x.ResetPosition();
                                             foreach (var x in outputDevices)
                                                 x.ResetPosition();
-                                            i++;
                                             // Holds the listener thread for 150 ms after a reset,
                                             // so later bytes in the chunk and later reads wait.
                                             Thread.Sleep(150);

@@ -19,9 +19,8 @@ public class SliderArmAndTextUpdater : MonoBehaviour
     {
         originalText = targetText.text;
         UpdateSliderText();
-        // Sends the slider value minus 90 directly, without the inversion that UpdateSliderText
-        // applies.
-        myServo.SetPosition(mainSlider.value - 90);
+        // Sends the slider value minus 90, inverted as in UpdateSliderText, in tracker mode too.
+        myServo.SetPosition((invertVoltageRange ? 180 - mainSlider.value : mainSlider.value) - 90);
     }
 
     // Update is called once per frame

@@ -78,6 +78,7 @@ public class TCPTestServer : MonoBehaviour
                 using (connectedTcpClient = tcpListener.AcceptTcpClient())
                 { 				
 					// Get a stream object for reading and writing 					
+					try {
 					using (NetworkStream stream = connectedTcpClient.GetStream())
                     { 						
 						int length;                        
@@ -104,9 +105,10 @@ public class TCPTestServer : MonoBehaviour
                                 if (split[0].Contains("G0"))
                                 {
                                     // For example, "G0 X3.5 Y2" splits into G0, X3.5 and Y2, which
-                                    // gives SetNewFastTarget(3.5, 2); Parse uses the current
-                                    // culture and accepts trailing whitespace such as a newline.
-                                    soccerShoe.SetNewFastTarget(System.Single.Parse(split[1].Replace("X", "")), System.Single.Parse(split[2].Replace("Y", "")));
+                                    // gives SetNewFastTarget(3.5, 2); Parse reads a dot as the
+                                    // decimal point in any culture and accepts trailing whitespace
+                                    // such as a newline.
+                                    soccerShoe.SetNewFastTarget(System.Single.Parse(split[1].Replace("X", ""), System.Globalization.CultureInfo.InvariantCulture), System.Single.Parse(split[2].Replace("Y", ""), System.Globalization.CultureInfo.InvariantCulture));
                                 }
 
                             }
@@ -122,6 +124,12 @@ public class TCPTestServer : MonoBehaviour
                             }
                         }
                     }
+					}
+					catch (Exception e) {
+						// A client that drops the connection, or a G0 without X and Y numbers, ends only
+						// this session; the loop goes on to accept the next client.
+						Debug.Log("Client session ended: " + e.ToString());
+					}
 				}
 			}
 		}

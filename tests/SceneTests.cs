@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -214,7 +215,10 @@ public class CandyPathTests : SceneTest
     {
         var checkers = server.orderChecker.colorCheckers;
         var right = MakeCandy(generator.potentialColors[1]);
-        Trigger(checkers[1], right);
+        // Enter, stay and exit can all come before the destroy at the frame's end.
+        foreach (var message in new[] { "OnTriggerEnter2D", "OnTriggerStay2D", "OnTriggerExit2D" })
+            checkers[1].gameObject.SendMessage(message, right.GetComponent<Collider2D>());
+        PlayerLoop.Frame();
         Assert.Equal(1, checkers[1].correctCount);
         Assert.False(right);
 
@@ -266,13 +270,15 @@ public class SoccerSceneTests : SceneTest
     {
         Input.SetAxis("Vertical", 0.5f);
         Input.SetAxis("Horizontal", -0.5f);
+        // The server's thread takes this culture, whose decimal separator is a comma.
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
         try
         {
             var shoe = Scenes.Soccer().soccerShoe;
             using (var client = Connect())
             {
-                Send(client, Encoding.ASCII.GetBytes("G0 X3 Y2"));
-                RunUntil(() => shoe.transform.position.x == 4.5f && shoe.transform.position.z == 3.5f);
+                Send(client, Encoding.ASCII.GetBytes("G0 X3.5 Y2"));
+                RunUntil(() => shoe.transform.position.x == 5 && shoe.transform.position.z == 3.5f);
 
                 // Neither G0 nor M100/M101: no reply, so the next reply is M100's.
                 Send(client, Encoding.ASCII.GetBytes("hello"));
@@ -286,6 +292,28 @@ public class SoccerSceneTests : SceneTest
         {
             Input.SetAxis("Vertical", 0);
             Input.SetAxis("Horizontal", 0);
+            CultureInfo.DefaultThreadCurrentCulture = null;
+        }
+    }
+
+    [Fact]
+    public void BadG0OrDroppedClientEndsOnlyThatSession()
+    {
+        Scenes.Soccer();
+        using (var client = Connect())
+        {
+            Send(client, Encoding.ASCII.GetBytes("G0 X3"));
+            Assert.Equal(0, client.GetStream().Read(new byte[1], 0, 1));
+        }
+        using (var client = Connect())
+        {
+            client.LingerState = new LingerOption(true, 0);
+            Send(client, Encoding.ASCII.GetBytes("M100"));
+        }
+        using (var client = Connect())
+        {
+            Send(client, Encoding.ASCII.GetBytes("M100"));
+            Read(client, 4);
         }
     }
 
