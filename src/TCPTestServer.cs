@@ -54,10 +54,10 @@ public class TCPTestServer : MonoBehaviour
 	
 	void OnDestroy ()
     {
-        // Stopping the listener makes a blocked AcceptTcpClient throw a SocketException, which the
-        // thread's catch logs before the thread ends.
-        tcpListener.Stop();
+        // Aborts the thread before stopping the listener, so the thread never accepts on a stopped
+        // listener, and the port is released.
 		tcpListenerThread.Abort();
+        tcpListener.Stop();
 	}
 	
 	/// <summary> 	
