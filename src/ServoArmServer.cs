@@ -19,8 +19,7 @@ using System.IO;
 public class ServoArmServer : MonoBehaviour
 {
     /// <summary>
-    /// The read loop compares against the literal numbers 212 to 216 rather than these constants,
-    /// so the two must stay equal.
+    /// The command bytes that the read loop matches.
     /// </summary>
     public const byte kInitMachine = 212;
     public const byte kReadSensors = 213;
@@ -166,7 +165,7 @@ public class ServoArmServer : MonoBehaviour
                                     // 2 to 128/255, about 0.502, and the two bytes after 214 are
                                     // stepped over, so they are never read as commands.
                                     for (int i = 0; i < incomingData.Length; i++)
-                                        if (incomingData[i] == 212)
+                                        if (incomingData[i] == kInitMachine)
                                         {
                                             // Broadcasts first, then resets every servo and output
                                             // device; the devices apply the reset on their own
@@ -181,7 +180,7 @@ public class ServoArmServer : MonoBehaviour
                                             // so later bytes in the chunk and later reads wait.
                                             Thread.Sleep(150);
                                         }
-                                        else if (incomingData[i] == 213)
+                                        else if (incomingData[i] == kReadSensors)
                                         {
                                             threadedDebugMsgs += "Read Sensors\n";
                                             var res = new byte[sensors.Length];
@@ -194,7 +193,7 @@ public class ServoArmServer : MonoBehaviour
 
                                             SendTcpMessage(res);
                                         }
-                                        else if (incomingData[i] == 214)
+                                        else if (incomingData[i] == kWriteServos)
                                         {
                                             threadedDebugMsgs += "Move Servos\n";
                                             // The byte after 214 selects the servo, and the next
@@ -203,7 +202,7 @@ public class ServoArmServer : MonoBehaviour
                                             servos[incomingData[i + 1]].SetPosition(incomingData[i + 2] / 255f);
                                             i += 2;
                                         }
-                                        else if (incomingData[i] == 215)
+                                        else if (incomingData[i] == kWriteDigitalPin)
                                         {
                                             // The pin number and value are the two bytes after
                                             // 215, and the same pair goes to every output device.
@@ -214,7 +213,7 @@ public class ServoArmServer : MonoBehaviour
                                             }
                                             i += 2;
                                         }
-                                        else if (incomingData[i] == 216)
+                                        else if (incomingData[i] == kReadOrder)
                                         {
                                             threadedDebugMsgs += "Read Current Order\n";
                                             // Each order entry is cast to one byte, and the whole
