@@ -14,7 +14,6 @@ using UnityEngine.Events;
 using System.Threading;
 using System.Net;
 using System.Net.Sockets;
-using System.IO;
 
 public class ServoArmServer : MonoBehaviour
 {
@@ -60,7 +59,7 @@ public class ServoArmServer : MonoBehaviour
     // control levers
     public ServoMover[] servos;
     /// <summary>
-    /// Each sensor value is rounded to a whole number and sent back as one byte, in array order.
+    /// Each sensor value is sent back as one byte, in array order.
     /// </summary>
     public Sensor[] sensors;
     /// <summary>
@@ -142,7 +141,6 @@ public class ServoArmServer : MonoBehaviour
                             {
                                 stream.ReadTimeout = serverTimeoutMs;
                                 int length;
-                                DateTime time = DateTime.Now.AddSeconds(serverTimeoutMs / 1000f);
                                 // The session ends when the client disconnects or Read returns 0
                                 // because the peer closed the connection.
                                 while (connectedTcpClient.Connected && (length = stream.Read(bytes, 0, bytes.Length)) != 0)
@@ -186,9 +184,8 @@ public class ServoArmServer : MonoBehaviour
                                             var res = new byte[sensors.Length];
                                             for (int j = 0; j < sensors.Length; j++)
                                             {
-                                                // The cast to byte is unchecked: 3.6 rounds to 4,
-                                                // while 300 wraps to 44.
-                                                res[j] = (byte)Mathf.RoundToInt((float)sensors[j].value);
+                                                // The cast to byte is unchecked: 300 wraps to 44.
+                                                res[j] = (byte)Mathf.RoundToInt(sensors[j].value);
                                             }
 
                                             SendTcpMessage(res);
@@ -226,7 +223,6 @@ public class ServoArmServer : MonoBehaviour
                                             SendTcpMessage(res);
                                         }
                                     Thread.Sleep(1);
-                                    time = DateTime.Now.AddSeconds(serverTimeoutMs / 1000f);
                                 }
                             }
                         }
@@ -272,7 +268,6 @@ public class ServoArmServer : MonoBehaviour
             NetworkStream stream = connectedTcpClient.GetStream();
             if (stream.CanWrite)
             {
-                MemoryStream memoryStream = new MemoryStream();
                 stream.Write(serverMessage, 0, serverMessage.Length);
             }
         }
