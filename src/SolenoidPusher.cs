@@ -41,14 +41,14 @@ public class SolenoidPusher : OutputDevice
 
                 shouldReset = false;
             }
-            if (currentPosition != pwmValue/255f)
+            if (currentPosition != pwmUnit)
             {
                 tempPos = Vector3.zero;
                 // The step is capped at the remaining distance, so there is no overshoot; a
                 // pwmValue of 128 gives a target of about 0.502, reached over roughly 1.5 seconds
                 // from 0.
-                float moveAmt = Mathf.Min(maxVelocity * Time.deltaTime, Mathf.Abs(currentPosition - pwmValue/255f));
-                currentPosition += moveAmt * (currentPosition > pwmValue/255f ? -1 : 1);
+                float moveAmt = Mathf.Min(maxVelocity * Time.deltaTime, Mathf.Abs(currentPosition - pwmUnit));
+                currentPosition += moveAmt * (currentPosition > pwmUnit ? -1 : 1);
                 tempPos[movementAxis] = minPosition + currentPosition * (maxPosition - minPosition);
                 childPusher.localPosition = tempPos;
             }
