@@ -159,13 +159,13 @@ public class TCPTestServer : MonoBehaviour
             {
                 Debug.Log("Can write!");
                 MemoryStream memoryStream = new MemoryStream();
-                BinaryWriter ms = new BinaryWriter(memoryStream);
-                ms.Write(serverMessage);
-                ms.Flush();
-                byte[] clientMessageAsByteArray = memoryStream.ToArray();
-                Array.Reverse(clientMessageAsByteArray);
+                BinaryWriter writer = new BinaryWriter(memoryStream);
+                writer.Write(serverMessage);
+                writer.Flush();
+                byte[] serverMessageAsByteArray = memoryStream.ToArray();
+                Array.Reverse(serverMessageAsByteArray);
                 // Sends exactly 4 bytes, the size of the float written.
-                stream.Write(clientMessageAsByteArray, 0, 4);
+                stream.Write(serverMessageAsByteArray, 0, 4);
                 Debug.Log("Server sent his message - should be received by client");
             }
         }
