@@ -125,10 +125,7 @@ public class ServoArmServer : MonoBehaviour
             // Polls Pending instead of blocking in AcceptTcpClient, sleeping 1 ms between checks.
             while (true)
             {
-                if (!tcpListener.Pending())
-                {
-                }
-                else
+                if (tcpListener.Pending())
                 {
                     // The using block closes the client when its session ends; the field still
                     // refers to it afterwards.
